@@ -153,11 +153,11 @@ namespace okulZili.utils
                     }
 
                     //database dosyasını kopyalama
-                    System.IO.File.Copy(@"AM01.db", folderPath + @"\data" + @"\AM01.db");
+                    System.IO.File.Copy(path + "AM01.db", folderPath + @"\data" + @"\AM01.db");
 
 
                     //ses kayıtları dosyasını kopyalama
-                    DirectoryInfo sourcedir = new DirectoryInfo(@"audioFiles");
+                    DirectoryInfo sourcedir = new DirectoryInfo(path + @"\audioFiles");
                     FileInfo[] filenames = sourcedir.GetFiles();
                     foreach (FileInfo file in filenames)
                     {
@@ -200,6 +200,7 @@ namespace okulZili.utils
                     {
 
                     }
+                    System.IO.File.Copy(selectedFile, path + "AM01.db");
                 }
 
 
