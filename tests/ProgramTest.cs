@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,6 +41,16 @@ namespace okulZili.Tests
             {
                 Console.SetOut(previousOut);
             }
+        }
+
+        /// <summary>
+        /// Fails instead of hanging when the command does not end within the given time.
+        /// </summary>
+        protected (int code, string output) runWithin(int seconds, params string[] args)
+        {
+            Task<(int code, string output)> task = Task.Run(() => run(args));
+            Assert.True(task.Wait(TimeSpan.FromSeconds(seconds)), "the command did not end");
+            return task.Result;
         }
     }
 }

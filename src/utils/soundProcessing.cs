@@ -80,16 +80,7 @@ namespace okulZili.utils
         {
             try { 
                 NAudio.Wave.WaveFileReader ControlReader = new NAudio.Wave.WaveFileReader(inPath);
-                if( ControlReader.TotalTime.Hours < timeLenght.Hours)
-                {              
-                    return 0;
-                }
-                if (ControlReader.TotalTime.Minutes + 60 * ControlReader.TotalTime.Hours < timeLenght.Minutes)
-                {
-                  return 0;
-                }
-
-                if (ControlReader.TotalTime.Seconds + 60 * ControlReader.TotalTime.Minutes + 60 * 60 * ControlReader.TotalTime.Hours < timeLenght.Seconds)
+                if (ControlReader.TotalTime < timeLenght)
                 {
                     return 0;
                 }
@@ -136,6 +127,8 @@ namespace okulZili.utils
                             endPos = endBytes- mod;
                         }
 
+                        // The copy ends where the data ends.
+                        endPos = Math.Min(endPos, reader.Length);
                         TrimWavFile(reader, writer, (int)startPos, (int)endPos);
                     }
 
