@@ -21,7 +21,7 @@ namespace okulZili.Tests
             Directory.SetCurrentDirectory(folder);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.SetCurrentDirectory(previousDirectory);
             Directory.Delete(folder, true);

@@ -33,13 +33,13 @@ namespace okulZili.utils
             timeout = t;
         }
        /// <summary>
-       /// Polls up to 1000 times and returns as soon as any bytes arrive, so a reply split across
+       /// Polls up to timeout times and returns as soon as any bytes arrive, so a reply split across
        /// reads can come back only partly. The array is always 1024 long whatever was received.
        /// Returns null if nothing arrives.
        /// </summary>
        private byte[] sendData2Serial(byte[] buf, int bufCount)
        {
-           int i = 1000; //超时定时器
+           int i = timeout; //超时定时器
            byte[] readbuf = new byte[1024];
            byte[] resbuf = new byte[1024];
            int readbufCount = 0;
