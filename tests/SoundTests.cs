@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 using NAudio.Wave;
 using okulZili.utils;
@@ -31,6 +32,23 @@ namespace okulZili.Tests
         }
 
         [Fact]
+        public void Mp3ToWavDecodesTheAnnouncement()
+        {
+            Assert.Equal((0, "1\n"), run("mp3towav", Path.Combine(AppContext.BaseDirectory, "data", "tone.mp3"), "tone.wav"));
+            using (WaveFileReader reader = new WaveFileReader("tone.wav"))
+            {
+                Assert.Equal(new WaveFormat(44100, 16, 2), reader.WaveFormat);
+                Assert.InRange(reader.TotalTime.TotalSeconds, 0.9, 1.2);
+                byte[] pcm = new byte[reader.Length];
+                reader.Read(pcm, 0, pcm.Length);
+                Assert.Contains(pcm, value => value != 0);
+            }
+
+            File.WriteAllText("notes.mp3", "not an MP3");
+            Assert.Equal((0, "0\n"), run("mp3towav", "notes.mp3", "notes.wav"));
+        }
+
+        [Fact]
         public void TrimCutsFromStartToLength()
         {
             makeWav("in.wav", 22050, 3);
@@ -49,7 +67,7 @@ namespace okulZili.Tests
             makeWav("in.wav", 22050, 3);
 
             Assert.Equal("0", trim("trim", "in.wav", "out.wav", "00:00:01", "00:00:03.5"));
-            Assert.False(System.IO.File.Exists("out.wav"));
+            Assert.False(File.Exists("out.wav"));
         }
 
         [Fact]
