@@ -8,12 +8,17 @@ namespace okulZili.Tests
 {
     public class BackupTests : ProgramTest
     {
+        static SqliteConnection open(string path)
+        {
+            SqliteConnection connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString());
+            connection.Open();
+            return connection;
+        }
+
         static void makeDatabase(string path, string value)
         {
-            SqliteConnectionStringBuilder builder = new SqliteConnectionStringBuilder { DataSource = path, Pooling = false };
-            using (SqliteConnection connection = new SqliteConnection(builder.ToString()))
+            using (SqliteConnection connection = open(path))
             {
-                connection.Open();
                 SqliteCommand command = connection.CreateCommand();
                 command.CommandText = "CREATE TABLE bells (name TEXT); INSERT INTO bells VALUES ($value)";
                 command.Parameters.AddWithValue("$value", value);
@@ -23,10 +28,8 @@ namespace okulZili.Tests
 
         static string readDatabase(string path)
         {
-            SqliteConnectionStringBuilder builder = new SqliteConnectionStringBuilder { DataSource = path, Pooling = false };
-            using (SqliteConnection connection = new SqliteConnection(builder.ToString()))
+            using (SqliteConnection connection = open(path))
             {
-                connection.Open();
                 SqliteCommand command = connection.CreateCommand();
                 command.CommandText = "SELECT name FROM bells";
                 return (string)command.ExecuteScalar();

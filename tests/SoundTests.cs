@@ -40,7 +40,7 @@ namespace okulZili.Tests
                 Assert.Equal(new WaveFormat(44100, 16, 2), reader.WaveFormat);
                 Assert.InRange(reader.TotalTime.TotalSeconds, 0.9, 1.2);
                 byte[] pcm = new byte[reader.Length];
-                reader.Read(pcm, 0, pcm.Length);
+                reader.ReadExactly(pcm);
                 Assert.Contains(pcm, value => value != 0);
             }
 
