@@ -78,16 +78,12 @@ namespace okulZili
                     Console.WriteLine(new soundProcessing().NAudioMp3ToWav(args[1], args[2]));
                     return 0;
                 case "trim":
+                    // Read before Start, so that a bad argument leaves no worker running.
+                    TimeSpan cutFromStart = TimeSpan.Parse(args[3]), timeLenght = TimeSpan.Parse(args[4]);
                     soundProcessing sound = new soundProcessing();
                     sound.Progress += (message, percent) => Console.WriteLine(percent + "%");
                     sound.Start();
-                    int result = sound.trimWavFile(args[1], args[2], TimeSpan.Parse(args[3]), TimeSpan.Parse(args[4]));
-                    if (result == 0)
-                    {
-                        // Worker runs until uploadPercent reaches 100, which a failed trim never sets.
-                        soundProcessing.uploadPercent = 100;
-                    }
-                    Console.WriteLine(result);
+                    Console.WriteLine(sound.trimWavFile(args[1], args[2], cutFromStart, timeLenght));
                     return 0;
                 default:
                     Console.WriteLine(usage);

@@ -59,6 +59,22 @@ namespace okulZili.Tests
                 Assert.Equal(new WaveFormat(22050, 16, 1), reader.WaveFormat);
                 Assert.Equal(TimeSpan.FromSeconds(1), reader.TotalTime);
             }
+
+            Assert.Equal("1", trim("trim", "in.wav", "out.wav", "00:00:02", "00:00:01"));
+        }
+
+        [Fact]
+        public void TrimOfACutShortFileEndsWhereItsDataEnds()
+        {
+            makeWav("in.wav", 22050, 3);
+            byte[] bytes = File.ReadAllBytes("in.wav");
+            File.WriteAllBytes("in.wav", bytes[..^44100]);
+
+            Assert.Equal("1", trim("trim", "in.wav", "out.wav", "00:00:00", "00:00:02.5"));
+            using (WaveFileReader reader = new WaveFileReader("out.wav"))
+            {
+                Assert.Equal(TimeSpan.FromSeconds(2), reader.TotalTime);
+            }
         }
 
         [Fact]

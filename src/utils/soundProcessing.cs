@@ -79,9 +79,10 @@ namespace okulZili.utils
         public int trimWavFile(string inPath, string outPath, TimeSpan cutFromStart, TimeSpan timeLenght)
         {
             try { 
-                NAudio.Wave.WaveFileReader ControlReader = new NAudio.Wave.WaveFileReader(inPath);
+                using NAudio.Wave.WaveFileReader ControlReader = new NAudio.Wave.WaveFileReader(inPath);
                 if (ControlReader.TotalTime < timeLenght)
                 {
+                    uploadPercent = 100;
                     return 0;
                 }
                 ControlReader.Close();
@@ -139,11 +140,16 @@ namespace okulZili.utils
             {
                 return 0;
             }
+            finally
+            {
+                // Ends Worker however the trim ends.
+                uploadPercent = 100;
+            }
         }
 
         /// <summary>
         /// Copies 1024-byte chunks from startPos up to endPos and updates uploadPercent as a share
-        /// of endPos. Exceptions are swallowed.
+        /// of endPos, and stops early where the file ends. Exceptions reach trimWavFile, which returns 0.
         /// </summary>
         private void TrimWavFile(NAudio.Wave.WaveFileReader reader, NAudio.Wave.WaveFileWriter writer, int startPos, int endPos)
         {
@@ -161,6 +167,7 @@ namespace okulZili.utils
                     {
                         writer.Write(buffer, 0, bytesRead);
                     }
+                    else { return; }
                 }
                 else { return; }
 
@@ -171,6 +178,7 @@ namespace okulZili.utils
         }
             catch (Exception)
             {
+                throw;
             }
         }
         
