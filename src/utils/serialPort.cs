@@ -40,7 +40,7 @@ namespace okulZili.utils
        private byte[] sendData2Serial(byte[] buf, int bufCount)
        {
            int i = timeout; //超时定时器
-           byte[] readbuf = new byte[1024];
+           byte[] readbuf;
            byte[] resbuf = new byte[1024];
            int readbufCount = 0;
 
@@ -56,7 +56,7 @@ namespace okulZili.utils
 
                // More than 1024 buffered bytes make Array.Copy throw, and the public caller turns
                // that into null.
-               Array.Copy(readbuf, 0, resbuf, (int)readbufCount, readbuf.Length);
+               Array.Copy(readbuf, 0, resbuf, readbufCount, readbuf.Length);
                readbufCount = readbufCount + readbuf.Length;
 
 
@@ -75,7 +75,7 @@ namespace okulZili.utils
        private byte[] sendData2Serial_timeout_ms(byte[] buf, int bufCount, int timeout_ms)
        {
            int i = timeout_ms; //超时定时器
-           byte[] readbuf = new byte[1024];
+           byte[] readbuf;
            byte[] resbuf = new byte[1024];
            int readbufCount = 0;
 
@@ -84,13 +84,13 @@ namespace okulZili.utils
            {
                Thread.Sleep(1); //等待读取串口数据
                readbuf = dataReceive();
-               Array.Copy(readbuf, 0, resbuf, (int)readbufCount, readbuf.Length);
+               Array.Copy(readbuf, 0, resbuf, readbufCount, readbuf.Length);
                readbufCount = readbufCount + readbuf.Length;
                if (readbufCount > 0)//如果接收到数据就退出等待
                {
                    Thread.Sleep(1000);
                    readbuf = dataReceive();
-                   Array.Copy(readbuf, 0, resbuf, (int)readbufCount, readbuf.Length);
+                   Array.Copy(readbuf, 0, resbuf, readbufCount, readbuf.Length);
                    readbufCount = readbufCount + readbuf.Length;
                    return resbuf;
                }
@@ -101,10 +101,10 @@ namespace okulZili.utils
        /// <summary>
        /// Same as sendData2Serial_timeout_ms, but it waits 5000 ms after the first bytes arrive.
        /// </summary>
-       private byte[] sendData2Serial_timeout_for_10_ms(byte[] buf, int bufCount,int timeout_ms)
+       private byte[] sendData2Serial_timeout_for_10_sec(byte[] buf, int bufCount,int timeout_ms)
        {
            int i = timeout_ms; //超时定时器
-           byte[] readbuf = new byte[1024];
+           byte[] readbuf;
            byte[] resbuf = new byte[1024];
            int readbufCount = 0;
 
@@ -113,13 +113,13 @@ namespace okulZili.utils
            {
                Thread.Sleep(1); //等待读取串口数据
                readbuf = dataReceive();
-               Array.Copy(readbuf, 0, resbuf, (int)readbufCount, readbuf.Length);
+               Array.Copy(readbuf, 0, resbuf, readbufCount, readbuf.Length);
                readbufCount = readbufCount + readbuf.Length;
                if (readbufCount > 0)//如果接收到数据就退出等待
                {
                    Thread.Sleep(5000);
                    readbuf = dataReceive();
-                   Array.Copy(readbuf, 0, resbuf, (int)readbufCount, readbuf.Length);
+                   Array.Copy(readbuf, 0, resbuf, readbufCount, readbuf.Length);
                    readbufCount = readbufCount + readbuf.Length;
                    return resbuf;
                }
@@ -151,8 +151,7 @@ namespace okulZili.utils
 	            	settings.PortOpened=true;
             	}
                 
-                byte[] readData = sendData2Serial(wrData, length);
-                return readData;
+                return sendData2Serial(wrData, length);
             }
             catch
             {
@@ -181,8 +180,7 @@ namespace okulZili.utils
                     settings.PortOpened = true;
                 }
 
-                byte[] readData = sendData2Serial_timeout_ms(wrData, length, timeout_ms);
-                return readData;
+                return sendData2Serial_timeout_ms(wrData, length, timeout_ms);
             }
             catch
             {
@@ -210,8 +208,7 @@ namespace okulZili.utils
                     settings.PortOpened = true;
                 }
 
-                byte[] readData = sendData2Serial_timeout_for_10_ms(wrData, length,timeout_ms);
-                return readData;
+                return sendData2Serial_timeout_for_10_sec(wrData, length,timeout_ms);
             }
             catch
             {
@@ -241,9 +238,8 @@ namespace okulZili.utils
                 // Errors are swallowed, so the caller cannot tell whether the write happened.
                 ComPort.Write(wrData, 0, length);
 
-                byte[] readData = new byte[100];
                 // Whatever is buffered right after the write is read and discarded.
-                readData = dataReceive();
+                dataReceive();
             }
             catch
             {
@@ -271,10 +267,7 @@ namespace okulZili.utils
                     settings.PortOpened = true;
                 }
 
-                byte[] readData = new byte[100];
-                readData = dataReceive();
-
-                return readData;
+                return dataReceive();
             }
             catch
             {
