@@ -15,18 +15,18 @@ namespace okulZili.utils
         public delegate void ProgressDelegate(string message, int percent);
         public event ProgressDelegate Progress;
 
-        Thread T = null;
+        Thread workerThread = null;
 
         /// <summary>
-        /// Only one worker runs per instance. T is never cleared, so a later Start on the same
+        /// Only one worker runs per instance. workerThread is never cleared, so a later Start on the same
         /// instance does nothing.
         /// </summary>
         public void Start()
         {
-            if (T == null)
+            if (workerThread == null)
             {
-                T = new Thread(Worker);
-                T.Start();
+                workerThread = new Thread(Worker);
+                workerThread.Start();
             }
         }
         private void Worker()
@@ -85,7 +85,6 @@ namespace okulZili.utils
                     uploadPercent = 100;
                     return 0;
                 }
-                ControlReader.Close();
             }
             catch (Exception)
             {
@@ -117,7 +116,6 @@ namespace okulZili.utils
                         if (kontrol < 1000 && reader.WaveFormat.AverageBytesPerSecond == 22050)
                         {
                             endBytes = (int)(timeLenght.TotalMilliseconds + 1) * bytesPerMillisecond;                          
-                            endPos = endBytes;                           
                             var mod = endBytes % reader.WaveFormat.BlockAlign;
                             endPos = endBytes- mod;
                         }
@@ -153,7 +151,6 @@ namespace okulZili.utils
         /// </summary>
         private void TrimWavFile(NAudio.Wave.WaveFileReader reader, NAudio.Wave.WaveFileWriter writer, int startPos, int endPos)
         {
-            try { 
             reader.Position = startPos;
             byte[] buffer = new byte[1024];
             while (reader.Position < endPos)
@@ -174,11 +171,6 @@ namespace okulZili.utils
                 // reader.Position is a long, so multiplying by 100 cannot overflow int. Reaching
                 // endPos gives 100, which ends Worker.
                 uploadPercent = (int)((reader.Position * 100) / endPos);
-            }
-        }
-            catch (Exception)
-            {
-                throw;
             }
         }
         
